@@ -134,7 +134,7 @@ namespace MelreRo.FenneVex.Application
                 resultInfo.Count = int.Parse(jsonData.total_items.ToString());
                 resultInfo.CountPage = int.Parse(jsonData.current_no.ToString());
 
-                List<object> cashItemList = cashResultContent == "暂无数据" ? new List<object>() : cashJsonData.lists;
+                List<object> cashItemList = "暂无数据".Equals(cashResultContent) ? new List<object>() : cashJsonData.lists;
 
 
                 List<OrderItem> CashResonseListData = new List<OrderItem>();
