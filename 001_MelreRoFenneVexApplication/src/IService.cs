@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 
 using MelreRo.FenneVex.Domain.Entity;
 using MelreRo.FenneVex.Domain.Enum;
@@ -20,6 +21,8 @@ namespace MelreRo.FenneVex.Application
     {
         ResultModel<OrderItem> GetOrderDetail(string orderId, PayTypeEnum payType);
         ResultModel<OrderStatus> CancelOrder(string orderId, PayTypeEnum payType);
+        void PrintVoucher(OrderItem orderItem, PrintTypeEnum printType, Dictionary<string, Image> formartDic, bool isReprint = true);
+        void PrintTitle(OrderItem orderItem, PrintTypeEnum printType, Dictionary<string, Image> formartDic);
     }
 
     /// <summary>
@@ -33,5 +36,6 @@ namespace MelreRo.FenneVex.Application
         void UpdateOrderWaterItem(OrderItem orderItem);
         void AddOrderWaterItem(OrderItem orderItem);
         List<OrderItem> GetOrderWaterList(string startTime, string endTime);
+        void SummaryPrint(List<OrderItem> summarymodel, string startTime, string endTime);
     }
 }

@@ -31,5 +31,13 @@ namespace MelreRo.FenneVex.Common
         {
             return (int)new DateTimeOffset(time).ToUnixTimeSeconds();
         }
+
+        /// <summary>
+        /// "yyyy-MM-dd HH:mm:ss" 本地时间，无时间（null 或 0）为空串
+        /// </summary>
+        public static string GetTimeString(int? time)
+        {
+            return time > 0 ? DateTimeOffset.FromUnixTimeSeconds(time.Value).LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss") : string.Empty;
+        }
     }
 }
