@@ -47,13 +47,13 @@ namespace MelreRo.FenneVex.Tests
         public void MerchantReceiptPrintsTheOrder()
         {
             DateTime since = DateTime.Now.AddSeconds(-1);
-            OrderItem order = service.GetOrderItemByOrderIdFromServer("D20261201001");
+            OrderItem order = service.GetOrderItemByOrderIdFromServer("D20261201003");
             service.PrintVoucher(order, PrintTypeEnum.MerchantReceipt, new Dictionary<string, Image> { { "logo", null } });
 
-            string text = WaitForPdf(since, "D20261201001");
+            string text = WaitForPdf(since, "D20261201003");
             Assert.Contains("商户联", text);
-            Assert.Contains("订单金额：18.5", text);
-            Assert.Contains("支付方式：支付宝", text);
+            Assert.Contains("订单金额：12", text);
+            Assert.Contains("支付方式：现金", text);
         }
 
         [Fact]
@@ -64,9 +64,9 @@ namespace MelreRo.FenneVex.Tests
             {
                 new OrderItem { OrderId = "S1", SuNum = 1, SuMoney = 12f },
                 new OrderItem { OrderId = "S2", SuNum = 1, SuMoney = 8.5f, CancelNum = 1, CancelMoney = 8.5f }
-            }, "2026-12-01 00:00:00", "2026-12-01 23:59:59");
+            }, "2026-11-01 00:00:00", "2026-11-30 23:59:59");
 
-            string text = WaitForPdf(since, "收银汇总");
+            string text = WaitForPdf(since, "2026-11-30 23:59:59");
             Assert.Contains("成功笔数：2", text);
             Assert.Contains("金额：20.5", text);
             Assert.Contains("撤销笔数：1", text);

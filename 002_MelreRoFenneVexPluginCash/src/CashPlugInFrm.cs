@@ -5,9 +5,7 @@ using MelreRo.FenneVex.Domain.Const;
 using MelreRo.FenneVex.Domain.Entity;
 using MelreRo.FenneVex.Domain.Enum;
 using MelreRo.FenneVex.Domain.Model;
-using MelreRo.FenneVex.Domain.RequestModel;
 using MelreRo.FenneVex.PluginApi;
-using MelreRo.FenneVex.Plugin.Cash.Common;
 using MelreRo.FenneVex.Plugin.Cash.Controls;
 using System;
 using System.Collections.Generic;
@@ -55,15 +53,15 @@ namespace MelreRo.FenneVex.Plugin.Cash
                     orderItem.OrderId = row.SubItems[1].Text;
                     orderItem.PayMoney = payMoney;
                     // The column layout depends on which list is showing. When the flow panel is
-                    // visible, the account, nickname, pay time and pay type sit in different
-                    // columns than in the preview list.
+                    // visible, the account and pay type sit in different columns than in the
+                    // preview list.
                     orderItem.Buyer_Account = plWaterContentContainer.Visible ? row.SubItems[7].Text : row.SubItems[4].Text;
                     orderItem.AddTime = Convert.ToInt32(row.SubItems[5].Tag);
-                    orderItem.NickName = plWaterContentContainer.Visible ? row.SubItems[9].Text : row.SubItems[8].Text;
+                    orderItem.NickName = row.SubItems[8].Text;
                     int cpayindex = 9;
-                    // The pay time is in column 10 for the flow list and column 9 for the preview
-                    // list. If it is not a number, the stored pay time is kept.
-                    cpayindex = plWaterContentContainer.Visible ? 10 : 9;
+                    // The pay time is in column 9 in both lists. If it is not a number, the stored
+                    // pay time is kept.
+                    cpayindex = 9;
                     int cpaytime;
                     if (int.TryParse(row.SubItems[cpayindex].Text, out cpaytime))
                     {
@@ -218,7 +216,7 @@ namespace MelreRo.FenneVex.Plugin.Cash
                                     // pay status is 0 or 2. Otherwise it shows Pri_Paymoney.
                                     row.SubItems[3].Text = orderItem.Is_Refund == 0 && (orderItem.PayStatus == 0 || orderItem.PayStatus == 2) ? string.Empty :
                                                            orderItem.Is_Refund != null && orderItem.Pri_Paymoney != null ? orderItem.Pri_Paymoney.ToString() : string.Empty;
-                                    row.SubItems[4].Text = GetPayTypeName(orderItem.Payment);
+                                    row.SubItems[lvControl == lvWaterPreview ? 7 : 4].Text = GetPayTypeName(orderItem.Payment);
                                     string payStatus = row.SubItems[6].Text;
                                     switch (orderItem.Is_Refund)
                                     {
@@ -495,7 +493,7 @@ namespace MelreRo.FenneVex.Plugin.Cash
                                         int paytime = !string.IsNullOrWhiteSpace(row.SubItems[9].Text) ? Convert.ToInt32(row.SubItems[9].Text) : 0;
                                         orderItem.PayTime = paytime;
                                         orderItem.Pri_Paymoney = !string.IsNullOrWhiteSpace(row.SubItems[3].Text) ? float.Parse(row.SubItems[3].Text) : 0.00f;
-                                        orderItem.Buyer_Account = !string.IsNullOrWhiteSpace(row.SubItems[4].Text) ? row.SubItems[4].Text : string.Empty;
+                                        orderItem.Buyer_Account = !string.IsNullOrWhiteSpace(row.SubItems[lvControl == lvWaterList ? 7 : 4].Text) ? row.SubItems[lvControl == lvWaterList ? 7 : 4].Text : string.Empty;
 
                                         // A record is added to the preview list only while the
                                         // flow panel is showing. In the preview list, the row is
