@@ -114,13 +114,14 @@ namespace MelreRo.FenneVex.Plugin.Cash
         {
             // Synced rows keep the pay type's name in Payment, refreshed ones its value.
             string payment = GetPayTypeName(orderItem.Payment) != string.Empty ? orderItem.Payment : GetPayTypeValue(orderItem.Payment);
+            string payTypeName = GetPayTypeName(payment);
             bool isWaterList = lvControl == lvWaterList;
             string time = ConvertTimeToString(orderItem.AddTime);
             ListViewItem row = new ListViewItem(new[]
             {
                 (lvControl.Items.Count + 1).ToString(), orderItem.OrderId, orderItem.PayMoney.ToString(), orderItem.Pri_Paymoney.ToString(),
-                isWaterList ? GetPayTypeName(payment) : orderItem.Buyer_Account, time == string.Empty ? "0" : time.Substring(5), orderStatus,
-                isWaterList ? orderItem.Buyer_Account : GetPayTypeName(payment), orderItem.NickName, orderItem.PayTime.ToString(), payment,
+                isWaterList ? payTypeName : orderItem.Buyer_Account, time == string.Empty ? "0" : time.Substring(5), orderStatus,
+                isWaterList ? orderItem.Buyer_Account : payTypeName, orderItem.NickName, orderItem.PayTime.ToString(), payment,
                 orderItem.PayType.ToString(), orderItem.Is_Refund.ToString(), orderItem.RefundMoney.ToString(), orderItem.RefundTime.ToString(),
                 orderItem.Reason, orderItem.CouponDiscount.ToString(), orderItem.StoreDiscount.ToString(), orderItem.Dis_Name, orderItem.TotalMoney.ToString()
             });
