@@ -36,10 +36,10 @@ namespace MelreRo.FenneVex.Tests
         }
 
         /// <summary>
-        /// Clicks the button or menu item with this text, answering each modal dialog with answer;
-        /// returns the dialogs' captions.
+        /// Clicks the button or menu item with this text, answering each modal dialog with answer
+        /// until the click returns and then until until holds; returns the dialogs' captions.
         /// </summary>
-        private static List<string> Click(CashPlugInFrm form, string text, DialogResult answer = DialogResult.OK)
+        private static List<string> Click(CashPlugInFrm form, string text, DialogResult answer = DialogResult.OK, Func<bool> until = null)
         {
             List<string> dialogs = new List<string>();
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -61,6 +61,10 @@ namespace MelreRo.FenneVex.Tests
             {
                 Field<ContextMenuStrip>(form, "cmsWater").Items.Cast<ToolStripMenuItem>()
                     .SelectMany(i => i.DropDownItems.Cast<ToolStripItem>().Concat(new[] { i })).First(i => i.Text == text).PerformClick();
+            }
+            if (until != null)
+            {
+                WaitFor(until);
             }
             timer.Stop();
             return dialogs;
@@ -134,6 +138,7 @@ namespace MelreRo.FenneVex.Tests
         [Fact]
         public void RevokesTheSelectedRow()
         {
+            string serverUrl = GlobalCacheService.Instance.ProgramConfig.ServerUrl;
             CashPlugInFrm form = Open();
             ListViewItem row = Query(form).Items[1];
             row.Selected = true;
@@ -149,6 +154,17 @@ namespace MelreRo.FenneVex.Tests
             Assert.Equal("wx_buyer02", stored.Buyer_Account);
             ListViewItem preview = Field<ListView>(form, "lvWaterPreview").Items.Cast<ListViewItem>().Single(r => r.SubItems[1].Text == "D20261201002");
             Assert.Equal("wx_buyer02", preview.SubItems[4].Text);
+
+            // With the server out of reach the revoke says so, and the menu comes back.
+            GlobalCacheService.Instance.ProgramConfig.ServerUrl = "http://localhost:1/";
+            try
+            {
+                Assert.Equal(new[] { "撤销订单", "" }, Click(form, "撤销", DialogResult.OK, () => Field<ContextMenuStrip>(form, "cmsWater").Enabled));
+            }
+            finally
+            {
+                GlobalCacheService.Instance.ProgramConfig.ServerUrl = serverUrl;
+            }
             form.Dispose();
         }
 

@@ -75,9 +75,8 @@ namespace MelreRo.FenneVex.Application
                     GlobalCacheService.Instance.ProgramConfig.SecretKey,
                     new Page { CurrentPage = 1, PageSize = 1000000 }, startTime, endTime, "", PayTypeEnum.CashPay);
 
-                // Only the full list's status and message are checked here; the cash call's status
-                // is read only to spot code 1002.
-                if (videoCode != 10000 || videoMsg != "SUCCESS")
+                // The full list must succeed, and the cash call must succeed or answer 1002 (empty).
+                if (videoCode != 10000 || videoMsg != "SUCCESS" || (cashCode != 10000 && cashCode != 1002))
                 {
                     resultMsg = "服务端获取数据失败！";
                     return;

@@ -37,7 +37,7 @@ namespace MelreRo.FenneVex.Plugin.Cash
                     string dis_Name = !string.IsNullOrWhiteSpace(row.SubItems[18].Text) ? row.SubItems[18].Text : string.Empty;
                     float total_payMoney = !string.IsNullOrWhiteSpace(row.SubItems[19].Text) ? ConvertToType<float>(row.SubItems[19].Text) : 0.00f;
                     // The local record is tried first and the server only if that fails. If both
-                    // return null, the handler leaves without printing or any message.
+                    // return null, the user is told and nothing is printed.
                     var orderItem = _cashWaterService.GetOrderItemByOrderId(row.SubItems[1].Text);
                     if (orderItem == null)
                     {
@@ -45,6 +45,7 @@ namespace MelreRo.FenneVex.Plugin.Cash
                     }
                     if (orderItem == null)
                     {
+                        LFMessageBox.Show("未找到该订单，无法打印", "提示");
                         return;
                     }
                     // The shop name is read from the Tag of column 1, so a row with no Tag throws
@@ -268,8 +269,18 @@ namespace MelreRo.FenneVex.Plugin.Cash
                                 }));
                             }
                         }
+                        else if (this != null && !this.IsDisposed)
+                        {
+                            Invoke(new Action(() => MessageBox.Show(string.IsNullOrWhiteSpace(orderRet.Message) ? "更新状态失败" : orderRet.Message)));
+                        }
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        if (this != null && !this.IsDisposed)
+                        {
+                            Invoke(new Action(() => MessageBox.Show(string.Format("更新状态失败：{0}", ex.Message))));
+                        }
+                    }
                     finally
                     {
                         // The finally block always clears the busy state of the list, even when
@@ -540,7 +551,13 @@ namespace MelreRo.FenneVex.Plugin.Cash
                                 }
                             }
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            if (this != null && !this.IsDisposed)
+                            {
+                                Invoke(new Action(() => MessageBox.Show(string.Format("撤销失败：{0}", ex.Message))));
+                            }
+                        }
                         finally
                         {
                             if (this != null && !this.IsDisposed)
