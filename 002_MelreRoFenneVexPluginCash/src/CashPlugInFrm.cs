@@ -62,7 +62,6 @@ namespace MelreRo.FenneVex.Plugin.Cash
                     int cpayindex = 9;
                     // The pay time is in column 9 in both lists. If it is not a number, the stored
                     // pay time is kept.
-                    cpayindex = 9;
                     int cpaytime;
                     if (int.TryParse(row.SubItems[cpayindex].Text, out cpaytime))
                     {
