@@ -34,8 +34,7 @@ namespace MelreRo.FenneVex.Application
             {
                 // The service takes Unix seconds as strings, so both bounds are parsed back from
                 // text and converted; a malformed caller-supplied time throws here.
-                int beginTimeUnix = UnixTimeUtil.GetUnixTime(DateTime.Parse(startTime));
-                startTime = beginTimeUnix.ToString();
+                startTime = UnixTimeUtil.GetUnixTime(DateTime.Parse(startTime)).ToString();
                 endTime = UnixTimeUtil.GetUnixTime(DateTime.Parse(endTime)).ToString();
 
                 // One page of 1000000 rows is asked for, so the whole window comes back in a
@@ -46,10 +45,10 @@ namespace MelreRo.FenneVex.Application
                     GlobalCacheService.Instance.ProgramConfig.Key, "",
                     GlobalCacheService.Instance.GuidValue, startTime, endTime,
                     new Page { CurrentPage = 1, PageSize = 1000000 });
-                var jsonData = JsonHelper.Deserialize(resultData.ToString());
+                var jsonData = JsonHelper.Deserialize(resultData);
 
-                int videoCode = int.Parse(jsonData.status.ToString());
-                string videoMsg = jsonData.message.ToString();
+                int resultCode = int.Parse(jsonData.status.ToString());
+                string resultMessage = jsonData.message.ToString();
 
                 string cashResultData = _orderRepository.GetNewOrderListOnce(
                     GlobalCacheService.Instance.ProgramConfig.Key,
@@ -58,7 +57,7 @@ namespace MelreRo.FenneVex.Application
                     GlobalCacheService.Instance.GuidValue, startTime, endTime,
                     new Page { CurrentPage = 1, PageSize = 1000000 },
                     PayTypeEnum.CashPay);
-                var cashJsonData = JsonHelper.Deserialize(cashResultData.ToString());
+                var cashJsonData = JsonHelper.Deserialize(cashResultData);
 
                 int cashCode = int.Parse(cashJsonData.status.ToString());
                 string cashMsg = cashJsonData.message.ToString();
@@ -76,7 +75,7 @@ namespace MelreRo.FenneVex.Application
                     new Page { CurrentPage = 1, PageSize = 1000000 }, startTime, endTime, "", PayTypeEnum.CashPay);
 
                 // The full list must succeed, and the cash call must succeed or answer 1002 (empty).
-                if (videoCode != 10000 || videoMsg != "SUCCESS" || (cashCode != 10000 && cashCode != 1002))
+                if (resultCode != 10000 || resultMessage != "SUCCESS" || (cashCode != 10000 && cashCode != 1002))
                 {
                     resultMsg = "服务端获取数据失败！";
                     return;
@@ -87,8 +86,6 @@ namespace MelreRo.FenneVex.Application
                     resultMsg = "服务端获取数据失败！";
                     return;
                 }
-
-                object resultContent = jsonData.lists;
 
                 // Code 1002 marks an empty cash result; the text marker stands in for lists so the
                 // empty case can be spotted below.
@@ -101,10 +98,10 @@ namespace MelreRo.FenneVex.Application
                 // each numeric field is parsed from its text and throws on a missing or
                 // non-numeric value.
                 var itemList = jsonData.lists as List<object>;
-                List<OrderItem> allResonseListData = new List<OrderItem>();
+                List<OrderItem> allResponseListData = new List<OrderItem>();
                 itemList.ForEach((dynamic d) =>
                 {
-                    allResonseListData.Add(new OrderItem
+                    allResponseListData.Add(new OrderItem
                     {
                         AddTime = int.Parse(d.order_time.ToString()),
                         Buyer_Account = d.buyer_account,
@@ -128,7 +125,7 @@ namespace MelreRo.FenneVex.Application
                 // The parsed resultInfo is thrown away and rebuilt from the converted rows and the
                 // paging fields of the first response.
                 resultInfo = new OrderInfo();
-                resultInfo.List = allResonseListData;
+                resultInfo.List = allResponseListData;
 
                 resultInfo.Count = int.Parse(jsonData.total_items.ToString());
                 resultInfo.CountPage = int.Parse(jsonData.current_no.ToString());
@@ -136,10 +133,10 @@ namespace MelreRo.FenneVex.Application
                 List<object> cashItemList = "暂无数据".Equals(cashResultContent) ? new List<object>() : cashJsonData.lists;
 
 
-                List<OrderItem> CashResonseListData = new List<OrderItem>();
+                List<OrderItem> cashResponseListData = new List<OrderItem>();
                 cashItemList.ForEach((dynamic d) =>
                 {
-                    CashResonseListData.Add(new OrderItem
+                    cashResponseListData.Add(new OrderItem
                     {
                         AddTime = int.Parse(d.order_time.ToString()),
                         Buyer_Account = d.buyer_account,
@@ -162,11 +159,11 @@ namespace MelreRo.FenneVex.Application
 
 
                 cashResultInfo = new OrderInfo();
-                cashResultInfo.List = CashResonseListData;
+                cashResultInfo.List = cashResponseListData;
                 // Count and CountPage fall back to 0 when no cash rows came back, since
                 // total_items and current_no may then be absent.
-                cashResultInfo.Count = CashResonseListData.Count() == 0 ? 0 : int.Parse(cashJsonData.total_items.ToString());
-                cashResultInfo.CountPage = CashResonseListData.Count() == 0 ? 0 : int.Parse(cashJsonData.current_no.ToString());
+                cashResultInfo.Count = cashResponseListData.Count() == 0 ? 0 : int.Parse(cashJsonData.total_items.ToString());
+                cashResultInfo.CountPage = cashResponseListData.Count() == 0 ? 0 : int.Parse(cashJsonData.current_no.ToString());
 
                 // resultInfo is always set by this point, so the else branch always runs and the
                 // cash rows are appended after the full rows.
