@@ -59,13 +59,12 @@ namespace MelreRo.FenneVex.Plugin.Cash
                     orderItem.Buyer_Account = plWaterContentContainer.Visible ? row.SubItems[7].Text : row.SubItems[4].Text;
                     orderItem.AddTime = Convert.ToInt32(row.SubItems[5].Tag);
                     orderItem.NickName = row.SubItems[8].Text;
-                    int cpayindex = 9;
                     // The pay time is in column 9 in both lists. If it is not a number, the stored
                     // pay time is kept.
-                    int cpaytime;
-                    if (int.TryParse(row.SubItems[cpayindex].Text, out cpaytime))
+                    int payTime;
+                    if (int.TryParse(row.SubItems[9].Text, out payTime))
                     {
-                        orderItem.PayTime = cpaytime;
+                        orderItem.PayTime = payTime;
                     }
                     // The flow list shows a display name, which is turned back into a value such
                     // as "alipay". The preview list already holds the value.
@@ -304,7 +303,7 @@ namespace MelreRo.FenneVex.Plugin.Cash
             }
         }
 
-        private void SetWaterPreviewDataInfo(OrderItem orderItem = null, bool isAddaterPreview = false)
+        private void SetWaterPreviewDataInfo(OrderItem orderItem = null, bool isAddWaterPreview = false)
         {
             // The list is searched by trimmed order id. A matching row is selected and rewritten
             // in place.
@@ -338,9 +337,9 @@ namespace MelreRo.FenneVex.Plugin.Cash
                 }
             }
             // When a row already exists, nothing is added. A new local record and list entry are
-            // created only when isAddaterPreview is true.
+            // created only when isAddWaterPreview is true.
             if (isExist) return;
-            if (isAddaterPreview)
+            if (isAddWaterPreview)
             {
                 _cashWaterService.AddOrderWaterItem(orderItem);
                 AddPayRecord(orderItem);
@@ -500,16 +499,14 @@ namespace MelreRo.FenneVex.Plugin.Cash
                                         orderItem.CancelNum = 1;
                                         orderItem.CancelMoney = !string.IsNullOrWhiteSpace(row.SubItems[2].Text) ? float.Parse(row.SubItems[2].Text) : 0.00f;
                                         orderItem.NickName = !string.IsNullOrWhiteSpace(row.SubItems[8].Text) ? row.SubItems[8].Text : string.Empty;
-                                        int paytime = !string.IsNullOrWhiteSpace(row.SubItems[9].Text) ? Convert.ToInt32(row.SubItems[9].Text) : 0;
-                                        orderItem.PayTime = paytime;
+                                        orderItem.PayTime = !string.IsNullOrWhiteSpace(row.SubItems[9].Text) ? Convert.ToInt32(row.SubItems[9].Text) : 0;
                                         orderItem.Pri_Paymoney = !string.IsNullOrWhiteSpace(row.SubItems[3].Text) ? float.Parse(row.SubItems[3].Text) : 0.00f;
                                         orderItem.Buyer_Account = !string.IsNullOrWhiteSpace(row.SubItems[lvControl == lvWaterList ? 7 : 4].Text) ? row.SubItems[lvControl == lvWaterList ? 7 : 4].Text : string.Empty;
 
                                         // A record is added to the preview list only while the
                                         // flow panel is showing. In the preview list, the row is
                                         // updated by the block below.
-                                        bool isIntoInit = plWaterContentContainer.Visible == true ? true : false;
-                                        if (isIntoInit)
+                                        if (plWaterContentContainer.Visible)
                                         {
                                             SetWaterPreviewDataInfo(orderItem, true);
                                         }
